@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Objects
+{
+    public enum StringState
+    {
+        Common = 0,
+        Perfect
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace FantomLib
+{
+    [Serializable]
+    public enum DialogItemType
+    {
+        Divisor,
+        Text,
+        Switch,
+        Slider,
+        Toggle,
+        Check
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace FantomLib
+{
+    public interface ILocalizable
+    {
+        void ApplyLocalize(SystemLanguage language);
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace FantomLib
+{
+    [Serializable]
+    public enum SensorDelay
+    {
+        Fastest,
+        Game,
+        UI,
+        Normal,
+    }
+}
