@@ -163,7 +163,7 @@ namespace Assets.Scripts.Managers
 
         #region Header
 
-        public void UpdateMoney(bool animate)
+        public void UpdateMoney(bool animate = false)
         {
             moneyText.text = "$ " + ProgressManager.ProgressData.Money.ShortenDigits();
             if (animate)

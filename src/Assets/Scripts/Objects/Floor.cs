@@ -2,7 +2,7 @@ using Assets.Scripts.Balls;
 using Assets.Scripts.Managers;
 using System.Collections.Generic;
 using System.Linq;
-using ArmNomads.Haptic;
+using JalroTra.Haptic;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;

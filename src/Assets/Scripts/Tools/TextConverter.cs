@@ -6,7 +6,7 @@ namespace Assets.Scripts.Tools
     {
         private static string zero = "0.00";
 
-        public static string ShortenDigits(double number)
+        public static string ShortenDigits(this double number)
         {
             if (number <= 0d)
                 return zero;

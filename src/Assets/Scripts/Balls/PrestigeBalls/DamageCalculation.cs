@@ -7,12 +7,12 @@ namespace Assets.Scripts.Balls.PrestigeBalls
     public class DamageCalculation
     {
         /// <summary>
-        /// Lightning balls use a fixed table through level 7, then grow from BaseDamage; other
+        /// Common balls use a fixed table through level 7, then grow from BaseDamage; other
         /// balls grow from level 1.
         /// </summary>
         public virtual double GetDamage(Ball ball)
         {
-            if (ball.BallType == BallType.Lightning)
+            if (ball.BallType == BallType.Common)
             {
                 switch (ball.Level)
                 {
