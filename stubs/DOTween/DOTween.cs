@@ -192,10 +192,17 @@ namespace DG.Tweening
         }
 
         public static Tween To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
-            new Tween(null, duration, () =>
+            Run(null, duration, () => getter(), x => setter(x), (start, t) => start + (endValue - start) * t);
+
+        /// <summary>
+        /// A tween that takes its start value from the getter when it begins, then sets each
+        /// frame the value that lerp makes of the start and the eased time.
+        /// </summary>
+        internal static Tween Run<T>(object target, float duration, Func<T> getter, Action<T> setter, Func<T, float, T> lerp) =>
+            new Tween(target, duration, () =>
             {
-                float start = getter();
-                return t => setter(start + (endValue - start) * t);
+                T start = getter();
+                return t => setter(lerp(start, t));
             });
     }
 
@@ -216,32 +223,16 @@ namespace DG.Tweening
         public static Tween DOScale(this Transform target, float endValue, float duration) => target.DOScale(Vector3.one * endValue, duration);
 
         public static Tween DOScale(this Transform target, Vector3 endValue, float duration) =>
-            new Tween(target, duration, () =>
-            {
-                Vector3 start = target.localScale;
-                return t => target.localScale = Vector3.LerpUnclamped(start, endValue, t);
-            });
+            DOTween.Run(target, duration, () => target.localScale, x => target.localScale = x, (start, t) => Vector3.LerpUnclamped(start, endValue, t));
 
         public static Tween DOMove(this Transform target, Vector3 endValue, float duration) =>
-            new Tween(target, duration, () =>
-            {
-                Vector3 start = target.position;
-                return t => target.position = Vector3.LerpUnclamped(start, endValue, t);
-            });
+            DOTween.Run(target, duration, () => target.position, x => target.position = x, (start, t) => Vector3.LerpUnclamped(start, endValue, t));
 
         public static Tween DOLocalRotate(this Transform target, Vector3 endValue, float duration) =>
-            new Tween(target, duration, () =>
-            {
-                Vector3 start = target.localRotation.eulerAngles;
-                return t => target.localRotation = Quaternion.Euler(Vector3.LerpUnclamped(start, endValue, t));
-            });
+            DOTween.Run(target, duration, () => target.localRotation.eulerAngles, x => target.localRotation = Quaternion.Euler(x), (start, t) => Vector3.LerpUnclamped(start, endValue, t));
 
         public static Tween DOAnchorPos(this RectTransform target, Vector2 endValue, float duration) =>
-            new Tween(target, duration, () =>
-            {
-                Vector2 start = target.anchoredPosition;
-                return t => target.anchoredPosition = Vector3.LerpUnclamped(start, endValue, t);
-            });
+            DOTween.Run(target, duration, () => target.anchoredPosition, x => target.anchoredPosition = x, (start, t) => Vector3.LerpUnclamped(start, endValue, t));
 
         /// <summary>
         /// Moves in straight lines from the current position through the points, at an even
@@ -255,55 +246,31 @@ namespace DG.Tweening
                 return t =>
                 {
                     float along = t * length;
-                    for (int i = 1; i < points.Length; i++)
-                    {
-                        float segment = Vector3.Distance(points[i - 1], points[i]);
-                        if (along <= segment || i == points.Length - 1)
-                        {
-                            target.position = Vector3.LerpUnclamped(points[i - 1], points[i], segment > 0 ? along / segment : 1);
-                            return;
-                        }
-                        along -= segment;
-                    }
+                    int i = 1;
+                    for (; i < points.Length - 1 && along > Vector3.Distance(points[i - 1], points[i]); i++)
+                        along -= Vector3.Distance(points[i - 1], points[i]);
+                    float segment = Vector3.Distance(points[i - 1], points[i]);
+                    target.position = Vector3.LerpUnclamped(points[i - 1], points[i], segment > 0 ? along / segment : 1);
                 };
             });
 
         public static Tween DOFade(this CanvasGroup target, float endValue, float duration) =>
-            new Tween(target, duration, () =>
-            {
-                float start = target.alpha;
-                return t => target.alpha = start + (endValue - start) * t;
-            });
+            DOTween.Run(target, duration, () => target.alpha, x => target.alpha = x, (start, t) => start + (endValue - start) * t);
 
         public static Tween DOFade(this AudioSource target, float endValue, float duration) =>
-            new Tween(target, duration, () =>
-            {
-                float start = target.volume;
-                return t => target.volume = start + (endValue - start) * t;
-            });
+            DOTween.Run(target, duration, () => target.volume, x => target.volume = x, (start, t) => start + (endValue - start) * t);
 
         public static Tween DOColor(this Graphic target, Color endValue, float duration) =>
-            new Tween(target, duration, () =>
-            {
-                Color start = target.color;
-                return t => target.color = Color.LerpUnclamped(start, endValue, t);
-            });
+            DOTween.Run(target, duration, () => target.color, x => target.color = x, (start, t) => Color.LerpUnclamped(start, endValue, t));
 
         public static Tween DOColor(this SpriteRenderer target, Color endValue, float duration) =>
-            new Tween(target, duration, () =>
-            {
-                Color start = target.color;
-                return t => target.color = Color.LerpUnclamped(start, endValue, t);
-            });
+            DOTween.Run(target, duration, () => target.color, x => target.color = x, (start, t) => Color.LerpUnclamped(start, endValue, t));
 
         /// <summary>
         /// Shakes the camera around where it was, less and less, and ends where it began.
         /// </summary>
         public static Tween DOShakePosition(this Camera target, float duration, float strength, int vibrato, float randomness, bool snapping) =>
-            new Tween(target, duration, () =>
-            {
-                Vector3 start = target.transform.position;
-                return t => target.transform.position = start + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)) * strength * (1 - t);
-            }).SetEase(Ease.Linear);
+            DOTween.Run(target, duration, () => target.transform.position, x => target.transform.position = x,
+                (start, t) => start + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)) * strength * (1 - t)).SetEase(Ease.Linear);
     }
 }

@@ -9,7 +9,6 @@ namespace FantomLib
     {
         public string message = "Quit the game?";
         public UnityEvent OnYes = new UnityEvent();
-        public UnityEvent OnNo = new UnityEvent();
 
         public bool IsShowing { get; private set; }
 
@@ -25,7 +24,8 @@ namespace FantomLib
         public void Answer(bool yes)
         {
             IsShowing = false;
-            (yes ? OnYes : OnNo).Invoke();
+            if (yes)
+                OnYes.Invoke();
         }
     }
 }

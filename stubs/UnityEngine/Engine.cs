@@ -180,7 +180,6 @@ namespace UnityEngine
     /// </summary>
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000;
@@ -294,7 +293,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material sharedMaterial;
         public int sortingOrder;
         public string sortingLayerName = "Default";
@@ -338,16 +336,19 @@ namespace UnityEngine
         [SerializeField] private Color startColor = Color.white;
         [SerializeField] private float startSpeedMax = 5;
 
-        public bool isPlaying { get; private set; }
         public MainModule main => new MainModule(this);
 
         public void Emit(int count)
         {
         }
 
-        public void Play() => isPlaying = true;
+        public void Play()
+        {
+        }
 
-        public void Stop() => isPlaying = false;
+        public void Stop()
+        {
+        }
 
         /// <summary>
         /// Writes through to its particle system, as the engine's module does.
@@ -396,8 +397,6 @@ namespace UnityEngine
         public float volume = 1;
         public bool mute;
 
-        public bool isPlaying { get; private set; }
-
         public void PlayOneShot(AudioClip oneShot, float volumeScale)
         {
             if (!mute)
@@ -406,12 +405,13 @@ namespace UnityEngine
 
         public void Play()
         {
-            isPlaying = true;
             if (!mute)
                 Debug.Log("Sound: " + clip.name);
         }
 
-        public void Stop() => isPlaying = false;
+        public void Stop()
+        {
+        }
     }
 
     public class Canvas : Behaviour

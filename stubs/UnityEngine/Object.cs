@@ -216,8 +216,6 @@ namespace UnityEngine
             set => localRotation = value;
         }
 
-        public int childCount => children.Count;
-
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
