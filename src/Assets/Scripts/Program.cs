@@ -2,6 +2,7 @@ using Assets.Scripts.Balls;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TMPro;
@@ -64,11 +65,10 @@ namespace Assets.Scripts
         {
             if (words.Length == 0)
                 return;
-            float seconds = 0;
-            bool hasSeconds = words.Length == 2 && float.TryParse(words[1], out seconds) || words.Length == 3 && float.TryParse(words[2], out seconds);
+            bool timed = float.TryParse(words[^1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds);
             switch (words[0])
             {
-                case "wait" when words.Length == 2 && hasSeconds:
+                case "wait" when words.Length == 2 && timed:
                     RunFrames(seconds);
                     break;
                 case "tap" when words.Length == 1:
@@ -78,7 +78,7 @@ namespace Assets.Scripts
                 case "buy" when words.Length == 2:
                     Press(Panel(scene.BallManager.Balls, words[1]), 0);
                     break;
-                case "hold" when words.Length == 3 && hasSeconds:
+                case "hold" when words.Length == 3 && timed:
                     Press(Panel(scene.BallManager.Balls, words[1]), seconds);
                     break;
                 case "prestige" when words.Length == 2:
