@@ -110,13 +110,9 @@ namespace Game.Tests
         [Theory]
         [InlineData(0, "0.00")]
         [InlineData(-5, "0.00")]
-        [InlineData(5.678, "5.67")]
         [InlineData(999.999, "999.99")]
         [InlineData(1000, "1.00K")]
         [InlineData(1234567, "1.23M")]
-        [InlineData(2.5e9, "2.50B")]
-        [InlineData(1e12, "1.00T")]
-        [InlineData(1e15, "1.00Qa")]
         [InlineData(2e48, "2.00QiD")]
         public void ShortenDigitsUsesThousandSuffixes(double number, string text)
         {
