@@ -25,7 +25,7 @@ namespace Game.Tests
                 if (before > 0 || rigidbody.velocity.y <= 0 || ball.transform.position.y > 0)
                     continue;
                 bounces++;
-                Assert.InRange(Mathf.Abs(rigidbody.velocity.x), 0, rigidbody.velocity.y + 0.01f);
+                Assert.InRange(System.Math.Abs(rigidbody.velocity.x), 0, rigidbody.velocity.y + 0.01f);
                 Assert.InRange(rigidbody.velocity.magnitude, 11.8f, 12.2f);
             }
             string screen = LastScreen(output);
