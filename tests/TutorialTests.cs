@@ -31,6 +31,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TwoBallsInTheStringTriggerAdvanceOneStage()
+        {
+            string output = Play("buy 0", "buy 1", "wait 4", "show");
+
+            Assert.Equal((int)TutorialStage.Claim, PlayerPrefs.GetInt("TutorialStage"));
+            Assert.DoesNotContain("Upgrade your First Ball", output);
+        }
+
+        [Fact]
         public void RestartResumesAtTheSavedStage()
         {
             string folder = NewFolder();

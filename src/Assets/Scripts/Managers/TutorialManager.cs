@@ -227,6 +227,9 @@ namespace Assets.Scripts.Managers {
         }
 
         private void OnTriggerEnter2D(Collider2D collision) {
+            // Only the first ball to enter starts the string part; the Claim stage clears isOn.
+            if (isOn) return;
+            isOn = true;
             tutorialHandTransform.gameObject.SetActive(true);
             fadeCanvasGroup.gameObject.SetActive(true);
             DOTween.Kill("tutorial fade");
