@@ -11,7 +11,7 @@ namespace FantomLib
         public const int LTGRAY = -3355444;
         public const int MAGENTA = -65281;
         public const int RED = -65536;
-        public const int TRANSPARENT = -16777216;
+        public const int TRANSPARENT = 0;
         public const int WHITE = -1;
         public const int YELLOW = -256;
     }
