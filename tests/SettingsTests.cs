@@ -114,6 +114,8 @@ namespace Game.Tests
         [InlineData(1000, "1.00K")]
         [InlineData(1234567, "1.23M")]
         [InlineData(2e48, "2.00QiD")]
+        [InlineData(0.0005, "0.00")]
+        [InlineData(1e51, "1000.00QiD")]
         public void ShortenDigitsUsesThousandSuffixes(double number, string text)
         {
             Assert.Equal(text, number.ShortenDigits());

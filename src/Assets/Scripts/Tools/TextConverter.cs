@@ -16,6 +16,8 @@ namespace Assets.Scripts.Tools
             var shownDigit = new string[]
                 { string.Empty, "K", "M", "B", "T", "Qa", "Qi", "Sx", "Sp", "Oc",
                         "No", "Dc", "UnD", "DoD", "TrD", "QaD", "QiD" };
+            // Under a thousandth no suffix is shown, and past the last one it is kept.
+            digit = Math.Clamp(digit, 0, shownDigit.Length - 1);
 
             number /= Math.Pow(1000, digit);
 
