@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Assets.Scripts.Managers;
 using UnityEngine;
 using Xunit;
@@ -97,6 +98,9 @@ namespace Game.Tests
             }
             Assert.Equal(1, ProgressManager.GetBallLevel(0, Assets.Scripts.Balls.BallType.Prestige));
             Assert.True(ProgressManager.ProgressData.LevelProgress < 1);
+
+            File.WriteAllBytes(Path.Combine(folder, ProgressManager.SaveFileName + ".sav"), new byte[] { 0, 1 });
+            Assert.Contains("moneyText: $ 11.00", PlayIn(folder, "show"));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 
@@ -39,9 +40,18 @@ namespace Assets.Scripts.Tools
             }
 
             BinaryFormatter formatter = new BinaryFormatter();
-            FileStream file = File.Open(destination, FileMode.Open);
+            using FileStream file = File.Open(destination, FileMode.Open);
 
-            object loadedObject = formatter.Deserialize(file);
+            object loadedObject;
+            try
+            {
+                loadedObject = formatter.Deserialize(file);
+            }
+            catch (SerializationException)
+            {
+                // An unreadable save, such as one cut short while it was written, loads as none.
+                loadedObject = null;
+            }
             file.Close();
 
             // Return the loaded object.
