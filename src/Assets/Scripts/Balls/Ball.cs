@@ -183,10 +183,10 @@ namespace Assets.Scripts.Balls
                 AnalyticsManager.instance.CommonUpgrade(ProgressManager.GetUnlockedPrestigeCount(), Id, Level);
 
             whiteSpriteGameobject.SetActive(true);
-            // Killing by id restarts the 0.1 s flash on rapid upgrades. Without it, an older
-            // delayed call could hide the sprite early.
-            DOTween.Kill("BallWhiteSprite");
-            DOVirtual.DelayedCall(0.1f, () => whiteSpriteGameobject.SetActive(false)).SetId("BallWhiteSprite");
+            // Killing by this ball's id restarts the 0.1 s flash on rapid upgrades. Without it, an
+            // older delayed call could hide the sprite early.
+            DOTween.Kill(whiteSpriteGameobject);
+            DOVirtual.DelayedCall(0.1f, () => whiteSpriteGameobject.SetActive(false)).SetId(whiteSpriteGameobject);
 
             stringHitParticleSystem.Emit(1);
         }

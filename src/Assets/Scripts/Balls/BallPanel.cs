@@ -308,7 +308,7 @@ namespace Assets.Scripts.Balls
                 {
                     // Kills the infinite scale and rotation loops only after the fade finishes, so
                     // the hide animation plays in full.
-                    DOTween.Kill(notificationCanvasGroup);
+                    DOTween.Kill(notificationCanvasGroup.transform);
                     DOTween.Kill(notificationIconTransform);
                 });
             }

@@ -69,8 +69,9 @@ namespace Assets.Scripts.Balls
             // one interval.
             timer = 0;
             
-            // Killing by shared id stops a half-finished colour tween from fighting the new one.
-            DOTween.Kill("BallPanelBackground");
+            // Killing by this panel's image stops its half-finished colour tween from fighting the
+            // new one.
+            DOTween.Kill(backgroundImage);
             backgroundImage.DOColor(boughtBackgroundColor, 0.1F).SetUpdate(true).SetId("BallPanelBackground");
             uiManager.AnimateMoneyText(0.8f);
         }
@@ -80,7 +81,7 @@ namespace Assets.Scripts.Balls
             scrollRect.enabled = true;
             isButtonDown = false;
             
-            DOTween.Kill("BallPanelBackground");
+            DOTween.Kill(backgroundImage);
             backgroundImage.DOColor(defaultBackgroundColor, 0.1f).SetUpdate(true).SetId("BallPanelBackground");
             uiManager.AnimateMoneyText(1f);
         }
@@ -94,7 +95,7 @@ namespace Assets.Scripts.Balls
             scrollRect.enabled = true;
             isButtonDown = false;
             
-            DOTween.Kill("BallPanelBackground");
+            DOTween.Kill(backgroundImage);
             backgroundImage.DOColor(defaultBackgroundColor, 0.1f).SetUpdate(true).SetId("BallPanelBackground");
             uiManager.AnimateMoneyText(1f);
         }

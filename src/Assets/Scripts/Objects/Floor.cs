@@ -424,8 +424,8 @@ namespace Assets.Scripts.Objects
             var yIndex = ((15 - tile.Row) * 25) - 12;
             if (tile.Row > 1)
             {
-                // Rows past 1 are shifted by two cells' worth (50 px).
-                xIndex -= 50;
+                // Rows past 1 sit below the two-row gap, two cells' worth (50 px) lower.
+                yIndex -= 50;
             }
 
             var main = tileParticleSystem.main;

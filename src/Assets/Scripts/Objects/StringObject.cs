@@ -39,7 +39,7 @@ namespace Assets.Scripts.Objects
         float perfectTimer,
             clickingStartTime,
             clickingEndTime,
-            clickingTimer = 0f,
+            clickingTimer = -1f,
             currentHitsCount;
 
         [SerializeField]
