@@ -72,7 +72,7 @@ namespace Assets.Scripts.Balls
             // Killing by this panel's image stops its half-finished colour tween from fighting the
             // new one.
             DOTween.Kill(backgroundImage);
-            backgroundImage.DOColor(boughtBackgroundColor, 0.1F).SetUpdate(true).SetId("BallPanelBackground");
+            backgroundImage.DOColor(boughtBackgroundColor, 0.1F).SetUpdate(true);
             uiManager.AnimateMoneyText(0.8f);
         }
 
@@ -82,7 +82,7 @@ namespace Assets.Scripts.Balls
             isButtonDown = false;
             
             DOTween.Kill(backgroundImage);
-            backgroundImage.DOColor(defaultBackgroundColor, 0.1f).SetUpdate(true).SetId("BallPanelBackground");
+            backgroundImage.DOColor(defaultBackgroundColor, 0.1f).SetUpdate(true);
             uiManager.AnimateMoneyText(1f);
         }
 
@@ -96,7 +96,7 @@ namespace Assets.Scripts.Balls
             isButtonDown = false;
             
             DOTween.Kill(backgroundImage);
-            backgroundImage.DOColor(defaultBackgroundColor, 0.1f).SetUpdate(true).SetId("BallPanelBackground");
+            backgroundImage.DOColor(defaultBackgroundColor, 0.1f).SetUpdate(true);
             uiManager.AnimateMoneyText(1f);
         }
     }
