@@ -135,12 +135,8 @@ namespace Assets.Scripts.Balls
         /// </summary>
         public double GetTotalMultipliersForLevel()
         {
-            double result = 1;
-
-            damageMultiplierDictionary.Where(element => element.Key <= Level)
-                                      .Aggregate(result, (a, kvp) => a * kvp.Value, a => result = a);
-
-            return result;
+            return damageMultiplierDictionary.Where(element => element.Key <= Level)
+                                             .Aggregate(1d, (a, kvp) => a * kvp.Value);
         }
 
         public bool HasMultiplierLeft()

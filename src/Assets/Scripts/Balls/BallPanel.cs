@@ -222,7 +222,7 @@ namespace Assets.Scripts.Balls
                         multiplier.transform.DOMove(damageText.transform.position, 0.3f).OnComplete(() =>
                         {
                             // Destroying the object also ends its remaining tweens.
-                            multiplier.GetComponent<TextMeshProUGUI>().DOColor(Color.clear, 0.1f).OnComplete(() => Destroy(multiplier.gameObject));
+                            multiplier.GetComponent<TextMeshProUGUI>().DOColor(Color.clear, 0.1f).OnComplete(() => Destroy(multiplier));
                             multiplier.transform.DOScale(0, 0.1f);
                             damageText.transform.DOScale(2, 0.1f).SetLoops(2, LoopType.Yoyo);
                         });

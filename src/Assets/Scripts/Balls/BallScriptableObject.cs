@@ -17,7 +17,7 @@ namespace Assets.Scripts.Balls
         public Color stringHitColor = new Color(0, 0, 0, 0.5f);
         public Color floorHitColor = new Color(0, 0, 0, 0.2f);
         public Gradient trailColor = new Gradient();
-        public Double basePrice;
+        public double basePrice;
         public double baseDamage;
         public float costMultiplier;
 

@@ -21,7 +21,7 @@ namespace Assets.Scripts.Managers
 
         public void TutorialPass()
         {
-            GameAnalytics.NewDesignEvent($"tutorial:complete");
+            GameAnalytics.NewDesignEvent("tutorial:complete");
         }
         
         /// <summary>

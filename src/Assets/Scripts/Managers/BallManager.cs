@@ -108,7 +108,7 @@ namespace Assets.Scripts.Managers
                 // i starts at 1, so this always runs: a common ball's button stays off until the
                 // previous ball has been bought.
                 if (i != 0)
-                    buttonIsActive = ballPanels[i - 1].Ball.Level == 0 ? false : true;
+                    buttonIsActive = ballPanels[i - 1].Ball.Level != 0;
                 if (ballLevel == 0)
                     ball.gameObject.SetActive(false);
                 ball.Setup(i, balls[i], ballLevel);
@@ -132,7 +132,7 @@ namespace Assets.Scripts.Managers
                 // The first is gated only by the player's level, and later ones only by the
                 // previous prestige ball being bought.
                 if (i != 0)
-                    buttonIsActive = ballPrestigePanels[i - 1].Ball.Level == 0 ? false : true;
+                    buttonIsActive = ballPrestigePanels[i - 1].Ball.Level != 0;
                 if (ballLevel == 0)
                     ball.gameObject.SetActive(false);
                 ball.Setup(i, ballsPrestige[i], ballLevel);
@@ -175,11 +175,11 @@ namespace Assets.Scripts.Managers
                 if (!commonNotificationIsOn)
                 {
                     commonNotificationIsOn = true;
-                    commonBallsNotificationIconTransform.transform.rotation = Quaternion.Euler(new Vector3(0, 0, 30));
-                    commonBallsNotificationIconTransform.transform.localScale = Vector3.one;
+                    commonBallsNotificationIconTransform.rotation = Quaternion.Euler(new Vector3(0, 0, 30));
+                    commonBallsNotificationIconTransform.localScale = Vector3.one;
                     commonBallsNotificationCanvasGroup.DOFade(1, 0.3f).SetId("common notification fade").OnComplete(() =>
                     {
-                        commonBallsNotificationIconTransform.transform.DOScale(1.1f, 0.3f).SetLoops(-1, LoopType.Yoyo);
+                        commonBallsNotificationIconTransform.DOScale(1.1f, 0.3f).SetLoops(-1, LoopType.Yoyo);
                         commonBallsNotificationIconTransform.DOLocalRotate(new Vector3(0, 0, -60), 0.5f).SetEase(Ease.Linear).SetLoops(-1, LoopType.Yoyo);
                     });
                 }
@@ -202,11 +202,11 @@ namespace Assets.Scripts.Managers
                 if (!prestigeNotificationIsOn)
                 {
                     prestigeNotificationIsOn = true;
-                    prestigeBallsNotificationIconTransform.transform.rotation = Quaternion.Euler(new Vector3(0, 0, 30));
-                    prestigeBallsNotificationIconTransform.transform.localScale = Vector3.one;
+                    prestigeBallsNotificationIconTransform.rotation = Quaternion.Euler(new Vector3(0, 0, 30));
+                    prestigeBallsNotificationIconTransform.localScale = Vector3.one;
                     prestigeBallsNotificationCanvasGroup.DOFade(1, 0.3f).SetId("prestige notification fade").OnComplete(() =>
                     {
-                        prestigeBallsNotificationIconTransform.transform.DOScale(1.1f, 0.3f).SetLoops(-1, LoopType.Yoyo);
+                        prestigeBallsNotificationIconTransform.DOScale(1.1f, 0.3f).SetLoops(-1, LoopType.Yoyo);
                         prestigeBallsNotificationIconTransform.DOLocalRotate(new Vector3(0, 0, -60), 0.5f).SetEase(Ease.Linear).SetLoops(-1, LoopType.Yoyo);
                     });
                 }
@@ -284,8 +284,7 @@ namespace Assets.Scripts.Managers
         /// </summary>
         public int GetHighestUnlockedId()
         {
-            int highest = ballPanels.Select(x => x.Ball).Where(x => x.Level != 0).Max(x => x.Id);
-            return highest;
+            return ballPanels.Select(x => x.Ball).Where(x => x.Level != 0).Max(x => x.Id);
         }
 
         /// <summary>

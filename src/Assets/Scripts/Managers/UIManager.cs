@@ -123,7 +123,7 @@ namespace Assets.Scripts.Managers
                 // DPS is the sum of damage still inside the window divided by the window length:
                 // 300 damage over the last 2 seconds shows as 150. When the queue is already empty
                 // on entry the text is not refreshed and keeps its last value.
-                DPSText.text = "DPS: " + (damageInfoQueue.Sum(x => x.damage / interval)).ShortenDigits().ToString();
+                DPSText.text = "DPS: " + damageInfoQueue.Sum(x => x.damage / interval).ShortenDigits();
             }
 
             UpdateCollect();
@@ -255,7 +255,7 @@ namespace Assets.Scripts.Managers
             offlineCanvas.GetComponent<CanvasGroup>().alpha = 1;
             offlineClaimButton.interactable = true;
             offlineCanvas.SetActive(true);
-            offlineAmountText.text = ProgressManager.ProgressData.OfflineAccumulatedMoney.ShortenDigits().ToString();
+            offlineAmountText.text = ProgressManager.ProgressData.OfflineAccumulatedMoney.ShortenDigits();
         }
 
         public void CollectOfflineMoney(int multiplier)

@@ -167,7 +167,7 @@ namespace Assets.Scripts.Objects
                 float forceOffset = Mathf.Lerp(offset, 0, x / 2);
                 stringMaterial.SetFloat("_StringDisplacementX", forceOffset);
 
-                stringMaterial.color = Color.Lerp(movingStringColor, staticStringColor, x / 2); ;
+                stringMaterial.color = Color.Lerp(movingStringColor, staticStringColor, x / 2);
                 staticStringMaterial.color = Color.Lerp(movingStringColor, staticStringColor, .2f + x * .4f);
             })
                 .SetId("Displacement Force");
