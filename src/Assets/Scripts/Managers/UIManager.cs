@@ -528,7 +528,7 @@ namespace Assets.Scripts.Managers
             // Converts a random angle from -180 to 0 degrees into radians, so the text starts
             // somewhere on the lower half circle 50 to 100 units from centre and slides in to the
             // centre.
-            var rad = 0.01745329251f * UnityEngine.Random.Range(-180f, 0f);
+            var rad = Mathf.Deg2Rad * UnityEngine.Random.Range(-180f, 0f);
 
             rectTransform.anchoredPosition =
                 new Vector2(Mathf.Cos(rad), Mathf.Sin(rad)) * UnityEngine.Random.Range(50f, 100f);
