@@ -195,10 +195,10 @@ namespace Assets.Scripts.Objects
         private void GenerateTiles()
         {
             var tileOffset = 25;
-            // 2048 / 25 rounds up to 82 screen columns. Despite the name, each entry in `columns`
-            // is one vertical column.
-            var rows = Mathf.CeilToInt(2048 / (float)tileOffset);
-            for (var i = 0; i < rows; i++)
+            // 2048 / 25 rounds up to 82 screen columns. Each entry in `columns` is one vertical
+            // column.
+            var columnCount = Mathf.CeilToInt(2048 / (float)tileOffset);
+            for (var i = 0; i < columnCount; i++)
             {
                 columns.Add(new List<Tile>());
             }
@@ -208,22 +208,22 @@ namespace Assets.Scripts.Objects
             var origin = transform.position + new Vector3(-GetComponent<BoxCollider2D>().bounds.extents.x + tileSize / 2,
                 backgroundSprite.bounds.extents.y - tileSize / 2, 0);
 
-            for (int y = 0; y < rows; y++)
+            for (int x = 0; x < columnCount; x++)
             {
                 // Rows 1 and 0 are added first, then rows 4..14, leaving a gap at rows 2-3.
                 // `AnimateTiles` pops from the end of each list, so row 14 goes first and row 1
                 // goes last.
-                for (int x = 1; x >= 0; x--)
+                for (int y = 1; y >= 0; y--)
                 {
-                    columns[y].Add(GenerateSprite(y, x, origin, tileSize, localScale));
+                    columns[x].Add(GenerateSprite(x, y, origin, tileSize, localScale));
                 }
             }
 
-            for (int y = 0; y < rows; y++)
+            for (int x = 0; x < columnCount; x++)
             {
-                for (var x = 4; x < 15; x++)
+                for (var y = 4; y < 15; y++)
                 {
-                    columns[y].Add(GenerateSprite(y, x, origin, tileSize, localScale));
+                    columns[x].Add(GenerateSprite(x, y, origin, tileSize, localScale));
                 }
 
             }
@@ -246,12 +246,12 @@ namespace Assets.Scripts.Objects
         {
             var columnCount = columns.Count;
             var tileRowCount = columns[0].Count;
-            var columnCom = 0.3f;
+            var removalChance = 0.3f;
             for (int j = 0; j < 2; j++)
             {
                 // Rows 0-1 use a higher removal chance when the neighbour to the north or west is
                 // already gone. This grows clustered holes instead of scattered single gaps.
-                var topRowCom = columnCom + (1 - j) * 0.1f;
+                var rowRemovalChance = removalChance + (1 - j) * 0.1f;
                 for (int i = 0; i < columnCount; i++)
                 {
                     var rollTile = Random.value;
@@ -262,19 +262,19 @@ namespace Assets.Scripts.Objects
                         if (columns[i][Mathf.Max(0, j - 1)] == null && //north cell
                             columns[Mathf.Max(0, i - 1)][j] == null) //west cell
                         {
-                            if (rollTile < topRowCom + 0.3f)
+                            if (rollTile < rowRemovalChance + 0.3f)
                                 MoveToOnEndCollection(i, j);
                         }
-                        else if (columns[i][Mathf.Max(0, j - 1)] == null && rollTile < topRowCom)
+                        else if (columns[i][Mathf.Max(0, j - 1)] == null && rollTile < rowRemovalChance)
                         {
                             MoveToOnEndCollection(i, j);
                         }
                     }
-                    else if (columns[Mathf.Max(0, i - 1)][j] == null && rollTile < topRowCom + 0.4f)
+                    else if (columns[Mathf.Max(0, i - 1)][j] == null && rollTile < rowRemovalChance + 0.4f)
                     {
                         MoveToOnEndCollection(i, j);
                     }
-                    else if (rollTile < topRowCom - 0.3f)
+                    else if (rollTile < rowRemovalChance - 0.3f)
                     {
                         MoveToOnEndCollection(i, j);
                     }
@@ -284,7 +284,7 @@ namespace Assets.Scripts.Objects
             {
                 // From row 2 the chance drops by 0.05 per row. Row 2 never looks north past the
                 // gap, because the lookup is clamped at 2.
-                var topRowCom = columnCom + 0.1f - (j - 2) * 0.05f;
+                var rowRemovalChance = removalChance + 0.1f - (j - 2) * 0.05f;
                 for (int i = 0; i < columnCount; i++)
                 {
                     var rollTile = Random.value;
@@ -293,19 +293,19 @@ namespace Assets.Scripts.Objects
                         if (columns[i][Mathf.Max(2, j - 1)] == null && //north cell
                             columns[Mathf.Max(0, i - 1)][j] == null) //west cell
                         {
-                            if (rollTile < topRowCom + 0.7f)
+                            if (rollTile < rowRemovalChance + 0.7f)
                                 MoveToOnEndCollection(i, j);
                         }
-                        else if (columns[i][Mathf.Max(2, j - 1)] == null && rollTile < topRowCom + 0.3f)
+                        else if (columns[i][Mathf.Max(2, j - 1)] == null && rollTile < rowRemovalChance + 0.3f)
                         {
                             MoveToOnEndCollection(i, j);
                         }
                     }
-                    else if (columns[Mathf.Max(0, i - 1)][j] == null && rollTile < topRowCom + 0.5f)
+                    else if (columns[Mathf.Max(0, i - 1)][j] == null && rollTile < rowRemovalChance + 0.5f)
                     {
                         MoveToOnEndCollection(i, j);
                     }
-                    else if (rollTile < topRowCom - 0.3f)
+                    else if (rollTile < rowRemovalChance - 0.3f)
                     {
                         MoveToOnEndCollection(i, j);
                     }
