@@ -251,7 +251,7 @@ namespace Assets.Scripts.Managers
         {
             double commonBallDamage, prestigeBallDamage, damage;
             double percentPerSecond = 0.03;
-            double dayIncome;
+            double incomePerSecond;
             double elapsedSeconds;
             commonBallDamage = ballPanels.Where(x => x.Ball.Level > 0).Sum(x => x.Ball.GetDamage());
             prestigeBallDamage = ballPrestigePanels.Where(x => x.Ball.Level > 0).Sum(x => x.Ball.GetDamage());
@@ -260,17 +260,17 @@ namespace Assets.Scripts.Managers
             if (elapsedSeconds < 1)
                 elapsedSeconds = 0;
 
-            dayIncome = commonBallDamage + prestigeBallDamage;
+            incomePerSecond = commonBallDamage + prestigeBallDamage;
 
-            dayIncome = dayIncome * percentPerSecond;
+            incomePerSecond = incomePerSecond * percentPerSecond;
 
-            damage = elapsedSeconds * dayIncome;
+            damage = elapsedSeconds * incomePerSecond;
 
             // A clock set backwards gives a negative gap, which is clamped to no income.
             if (damage < 0)
                 damage = 0;
-            else if (damage + ProgressManager.ProgressData.OfflineAccumulatedMoney > dayIncome * SecondsInDay)
-                damage = dayIncome * SecondsInDay - ProgressManager.ProgressData.OfflineAccumulatedMoney;
+            else if (damage + ProgressManager.ProgressData.OfflineAccumulatedMoney > incomePerSecond * SecondsInDay)
+                damage = incomePerSecond * SecondsInDay - ProgressManager.ProgressData.OfflineAccumulatedMoney;
 
             if (damage > 0)
             {
