@@ -12,16 +12,16 @@ namespace Assets.Scripts.Tools
                 return zero;
 
             //Shorten to numbers: K, M, B etc.
-            var digit = (int)(Math.Log10(number)) / 3;
-            var shownDigit = new string[]
+            var suffixIndex = (int)(Math.Log10(number)) / 3;
+            var suffixes = new string[]
                 { string.Empty, "K", "M", "B", "T", "Qa", "Qi", "Sx", "Sp", "Oc",
                         "No", "Dc", "UnD", "DoD", "TrD", "QaD", "QiD" };
             // Under a thousandth no suffix is shown, and past the last one it is kept.
-            digit = Math.Clamp(digit, 0, shownDigit.Length - 1);
+            suffixIndex = Math.Clamp(suffixIndex, 0, suffixes.Length - 1);
 
-            number /= Math.Pow(1000, digit);
+            number /= Math.Pow(1000, suffixIndex);
 
-            return (Math.Truncate(number * 100) / 100).ToString("0.00") + shownDigit[digit];
+            return (Math.Truncate(number * 100) / 100).ToString("0.00") + suffixes[suffixIndex];
         }
 
     }
